@@ -1,0 +1,36 @@
+using Microsoft.Xna.Framework;
+using XDL.Framework;
+
+namespace JumpNFight.Simulation
+{
+    class Crate
+    {
+        public const int HitEvent = 3001;
+
+        /// <summary>
+        /// Setting the tile also moves the 32x32 pixel box used for hits. Tile (2,3) gives a box
+        /// from (64,96) to (96,128).
+        /// </summary>
+        public XDL.Framework.Vector2i Tile
+        {
+            get { return m_position; }
+            set
+            {
+                m_position = value;
+                m_bbox.Min = new Vector3(m_position.X * 32, m_position.Y * 32, 0);
+                m_bbox.Max = new Vector3((m_position.X + 1) * 32, (m_position.Y + 1) * 32, 0);
+            }
+        }
+
+        public bool Intersects(Moveable other)
+        {
+            return other.Intersects(m_bbox);
+        }
+
+        /// <summary>
+        /// Until Tile is set, the box is empty at the origin.
+        /// </summary>
+        Microsoft.Xna.Framework.BoundingBox m_bbox = new Microsoft.Xna.Framework.BoundingBox();
+        XDL.Framework.Vector2i m_position = XDL.Framework.Vector2i.Zero;
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using XDL.Framework;
+using XDL.Framework.Weapons;
+using JumpNFight.Simulation;
+
+
+namespace JumpNFight.Weapons
+{
+    class Disc : BalisticWeaponBase
+    {
+        public override Moveable Moveable { get { return m_moveable; } }
+
+        public Disc(World world, int playerId, Vector2 position, Vector2 velocity)
+            : base(world, playerId, position, velocity)
+        {
+            Lifetime = 10;
+            // With elasticity 1 the disc bounces back at full speed, and with mass 0 it is
+            // presumably unaffected by gravity.
+            m_moveable = new ElasticMoveable(GetNextID()) { Elasticity = 1.0f };
+            m_moveable.Width = 16;
+            m_moveable.Height = 2;
+            m_moveable.GroundDrag = 10;
+            m_moveable.Position = position;
+            m_moveable.Velocity = velocity;
+            m_moveable.Mass = 0;
+            m_moveable.MaxSpeed = 700;
+            // Floor keeps negative positions on the right tile. For example, x = -5 gives tile -1,
+            // not 0.
+            m_moveable.TileX = (int)Math.Floor(Moveable.X / 32f);
+            m_moveable.TileY = (int)Math.Floor(Moveable.Y / 32f);
+        }
+
+        public override bool ProcessEvent(GameTime gameTime, int msgId, EventArgs e)
+        {
+            switch (msgId)
+            {
+                // Messages 1 to 4 count as wall hits. On the second hit the disc is killed and the
+                // message is consumed.
+                case 1:
+                case 2:
+                case 3:
+                case 4:
+                    m_hitWallCount++;
+                    break;
+            }
+
+            if (m_hitWallCount > 1)
+            {
+                Kill();
+                return true;
+            }
+            return base.ProcessEvent(gameTime, msgId, e);
+        }
+
+        int m_hitWallCount = 0;
+        Moveable m_moveable;
+    }
+}

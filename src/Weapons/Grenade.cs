@@ -1,0 +1,33 @@
+using JumpNFight.Simulation;
+using Microsoft.Xna.Framework;
+using XDL.Framework;
+
+namespace JumpNFight.Weapons
+{
+    class Grenade : BalisticWeaponBase
+    {
+        private Moveable m_moveable;
+        public override Moveable Moveable { get { return m_moveable; } }
+
+        public Grenade(World world, int playerId, Vector2 position, Vector2 velocity)
+            : base(world, playerId, position, velocity)
+        {
+            // The projectile expires after Configuration.GrenadeLifetime seconds even if nothing
+            // is hit.
+            Lifetime = Configuration.GrenadeLifetime;
+            // Elasticity 0.8 keeps 80 percent of the speed on each bounce.
+            m_moveable = new ElasticMoveable(GetNextID())  {Elasticity = 0.8f};
+            m_moveable.Width = 16;
+            m_moveable.Height = 16;
+            m_moveable.GroundDrag = 10;
+            m_moveable.Position = position;
+            m_moveable.Velocity = velocity;
+            m_moveable.Mass = 80;
+            m_moveable.MaxSpeed = 450;
+            // The starting tile uses 32-unit tiles. Floor keeps negative coordinates in the
+            // correct tile.
+            m_moveable.TileX = (int)System.Math.Floor(Moveable.Position.X / 32f);
+            m_moveable.TileY = (int)System.Math.Floor(Moveable.Position.Y / 32f);
+        }
+    }
+}
