@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using XDL.Framework.Particles;
 using Microsoft.Xna.Framework;
 using XDL.Framework;
-using XDL.Framework.Graphics;
-using XDL.Framework.Collisions;
 using XDL.Framework.Weapons;
-using XDL.Framework.Timing;
 
 namespace JumpNFight.Simulation
 {

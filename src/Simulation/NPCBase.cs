@@ -8,6 +8,7 @@ namespace JumpNFight.Simulation
 {
     abstract class NPCBase : EntityBase
     {        
+        public const int TYPE_FLYINGBADGUY = 2;
         public abstract int NPCType { get; }
 
         private Sliceable m_sliceable;

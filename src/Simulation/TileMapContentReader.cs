@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using XDL.Framework;
 using Microsoft.Xna.Framework;
-using XDL.Framework.Collisions;
 
 namespace JumpNFight.Simulation
 {

@@ -7,7 +7,6 @@ using JumpNFight.Simulation;
 using XDL.Framework.OpenSteer;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using XDL.Framework.Locomotion;
 using XDL.Framework.Messaging;
 using JumpNFight.Weapons;
 using XDL.Framework.Weapons;
@@ -137,6 +136,7 @@ namespace JumpNFight.Simulation
             RegisterWeapon(new TeleportWeaponSystem(Game));
             RegisterWeapon(new FlameThrowerWeaponSystem(Game));
             RegisterWeapon(new TheMaskWeaponSystem(Game));
+            RegisterWeapon(new LightSaberWeaponSystem(Game));
         }
 
         void RegisterWeapon(GameComponent weapon)
@@ -326,7 +326,7 @@ namespace JumpNFight.Simulation
                 // how many exist is enforced in SpawnFlyingBadGuy, not here.
                 if (m_playerIdleTimers[i].IsSignaled)
                 {
-                    GameServices.EventDispatcher.PostEvent(ID, WorldEvents.SpawnFlyingBadGuy, new SpawnFlyingBadGuyEventArgs((PlayerIndex)i));
+                    GameServices.EventDispatcher.PostEvent(ID, FlyingBadGuy.SpawnFlyingBadGuyEvent, new SpawnFlyingBadGuyEventArgs((PlayerIndex)i));
                 }
             }
 
@@ -449,7 +449,7 @@ namespace JumpNFight.Simulation
 
                     crate.Tile = Level.GetCrateSpawn();
 
-                    GameServices.EventDispatcher.PostEvent(p.ID, PlayerEvents.CrateHit, new CrateHitEventArgs(weapon));
+                    GameServices.EventDispatcher.PostEvent(p.ID, Crate.HitEvent, new CrateHitEventArgs(weapon));
                     return true;
                 }
             }
@@ -465,7 +465,7 @@ namespace JumpNFight.Simulation
                 {
                     if (p.IsAlive && bd.Moveable.Intersects(p.Moveable))
                     {
-                        GameServices.EventDispatcher.PostEvent(p.ID, PlayerEvents.Died, null);
+                        GameServices.EventDispatcher.PostEvent(p.ID, EntityBase.DieEvent, null);
                     }
                 }
             }
@@ -549,7 +549,7 @@ namespace JumpNFight.Simulation
             // Standing on a deadly tile posts a death and skips all movement for that frame.
             if (Level.IsDeadly(p.TileX, p.TileY))
             {
-                GameServices.EventDispatcher.PostEvent(p.OwnerID, PlayerEvents.Died, null);
+                GameServices.EventDispatcher.PostEvent(p.OwnerID, EntityBase.DieEvent, null);
                 return;
             }
 
@@ -748,15 +748,15 @@ namespace JumpNFight.Simulation
         {
             switch (msgId)
             {
-                case WorldEvents.SpawnBadGuy:
+                case BadGuy.SpawnSuperBadGuyEvent:
                     // Enemies spawned by an event are the "super" kind, with a random direction.
                     SpawnBadGuy(true, g_rnd.Next(2) == 1 ? SpawnPattern.Direction.Left : SpawnPattern.Direction.Right);
                     break;
-                case WorldEvents.SpawnFlyingBadGuy:
+                case FlyingBadGuy.SpawnFlyingBadGuyEvent:
                     var args = e as SpawnFlyingBadGuyEventArgs;
                     SpawnFlyingBadGuy(args.Index);
                     break;
-                case WeaponEvents.Teleport:
+                case TeleportWeaponSystem.TeleportEventID:
                     var te = e as TeleportEventArgs;
                     TeleportPlayer(te.PlayerID);
                     break;

@@ -5,7 +5,6 @@ using XDL.Framework;
 using Microsoft.Xna.Framework;
 using XDL.Framework.Collections;
 using XDL.Framework.Weapons;
-using XDL.Framework.Utilities;
 
 namespace JumpNFight.Weapons
 {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using XDL.Framework.Collections;
 using JumpNFight.Simulation;
 using XDL.Framework.Weapons;
-using XDL.Framework.Utilities;
 using XDL.Framework;
 using XDL.Framework.Particles;
 
