@@ -96,6 +96,19 @@ namespace JumpNFight.Tests
             }
         }
 
+        /// <summary>
+        /// Steps with the walkers the spawn patterns send taken out, so that only what the test
+        /// placed meets the player.
+        /// </summary>
+        protected void StepWithoutWalkers(double seconds)
+        {
+            for (int i = 0; i < seconds * 20; i++)
+            {
+                World.NPCs.RemoveAll(n => n.NPCType != Simulation.NPCBase.TYPE_FLYINGBADGUY);
+                Step(Game, 0.05);
+            }
+        }
+
         internal T Top<T>() where T : GameScreen
         {
             return (T)Screens.GetScreens().Last(s => s is T);
@@ -120,18 +133,49 @@ namespace JumpNFight.Tests
         }
 
         /// <summary>
-        /// Back to the title menu whatever the test left, then PLAY and join player 1.
+        /// Back to the title menu whatever the test left, as GameplayScreen returns to it.
         /// </summary>
-        internal void StartPlaying()
+        internal Screens.MainMenuScreen ToTitle()
         {
             foreach (var screen in Screens.GetScreens())
                 Screens.RemoveScreen(screen);
             World.Stop();
+            Screens.AddScreen(new BackgroundScreen());
             Screens.AddScreen(new Screens.MainMenuScreen());
-            Select(Top<Screens.MainMenuScreen>(), "PLAY");
+            return Top<Screens.MainMenuScreen>();
+        }
+
+        /// <summary>
+        /// PLAY from the title menu, then Enter joins player 1 at the left spawn.
+        /// </summary>
+        internal Screens.GameplayScreen StartPlaying()
+        {
+            Select(ToTitle(), "PLAY");
             Step(Game, 3);
-            Top<Screens.GameplayScreen>().HandleInput(Now, Press(Keys.Enter));
-            Step(Game, 0.1);
+            var gameplay = Top<Screens.GameplayScreen>();
+            gameplay.HandleInput(Now, Press(Keys.Enter));
+            Step(Game, 0.2);
+            return gameplay;
+        }
+
+        static int s_nextWalkerID = 100000;
+
+        /// <summary>
+        /// A walker placed at (x, y) pixels; the row 14 floor has its centre at y = 464.
+        /// </summary>
+        internal BadGuy AddWalker(float x, float y, bool runningRight, bool isSuper = false)
+        {
+            var walker = new BadGuy(s_nextWalkerID++, Game, isSuper) { IsRunningRight = runningRight };
+            walker.Moveable.Teleport(new Vector2(x, y));
+            World.NPCs.Add(walker);
+            return walker;
+        }
+
+        internal void PlacePlayer(float x, float y, bool runningRight)
+        {
+            Player1.Moveable.Teleport(new Vector2(x, y));
+            Player1.Moveable.Velocity = Vector2.Zero;
+            Player1.IsRunningRight = runningRight;
         }
     }
 }
