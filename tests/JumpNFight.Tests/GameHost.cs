@@ -109,6 +109,16 @@ namespace JumpNFight.Tests
             }
         }
 
+        /// <summary>
+        /// Steps frame by frame until the condition holds, for at most the given time.
+        /// </summary>
+        protected bool StepUntil(System.Func<bool> condition, double seconds)
+        {
+            for (int i = 0; i < seconds * 60 && !condition(); i++)
+                Step(Game, 1 / 60.0);
+            return condition();
+        }
+
         internal T Top<T>() where T : GameScreen
         {
             return (T)Screens.GetScreens().Last(s => s is T);

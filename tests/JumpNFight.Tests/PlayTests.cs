@@ -107,18 +107,17 @@ namespace JumpNFight.Tests
                 StartPlaying();
                 PlacePlayer(80, 176, true);
                 World.NPCs.Clear();
-                Step(Game, 3);
-                Assert.Contains(World.NPCs, n => n.NPCType == 0);
+                Assert.True(StepUntil(() => World.NPCs.Any(), 3));
+                Assert.InRange(World.NPCs[0].Moveable.X, 12 * 32 - 10, 12 * 32 + 10);
+                Assert.Equal(0, World.NPCs[0].NPCType);
 
                 World.NPCs.Clear();
                 var turning = AddWalker(48, 464, false);
                 var burning = AddWalker(330, 464, true);
-                Step(Game, 0.5);
+                Assert.True(StepUntil(() => !burning.IsAlive, 1));
                 Assert.True(turning.IsRunningRight);
-                Assert.False(burning.IsAlive);
-                Step(Game, 0.1);
-                var super = World.NPCs.Single(n => n.NPCType == 1);
-                Assert.Equal(12, super.Moveable.TileX);
+                Assert.True(StepUntil(() => World.NPCs.Any(n => n.NPCType == 1), 0.1));
+                Assert.InRange(World.NPCs.Single(n => n.NPCType == 1).Moveable.X, 12 * 32 - 10, 12 * 32 + 10);
 
                 AddWalker(80, 176, true);
                 Step(Game, 0.1);
