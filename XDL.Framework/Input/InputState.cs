@@ -40,7 +40,7 @@ namespace XDL.Framework.Input
             }
         }
 
-        public bool IsNewKeyPress(Keys key)
+        bool IsNewKeyPress(Keys key)
         {
             return CurrentKeyboardState.IsKeyDown(key) && LastKeyboardState.IsKeyUp(key);
         }

@@ -16,7 +16,7 @@ namespace XDL.Framework.Screens
         Texture2D m_blankTexture;
         bool m_isInitialized;
 
-        public SpriteBatch SpriteBatch { get; private set; }
+        internal SpriteBatch SpriteBatch { get; private set; }
 
         public ScreenManager(Game game)
             : base(game)

@@ -148,6 +148,7 @@ namespace JumpNFight.Tests
                     GameServices.EventDispatcher.PostEvent(World.ID, FlyingBadGuy.SpawnFlyingBadGuyEvent, new SpawnFlyingBadGuyEventArgs(PlayerIndex.One));
                 Step(Game, 0.05);
                 Assert.Equal(5, World.NPCs.Count(n => n.NPCType == NPCBase.TYPE_FLYINGBADGUY));
+                Game.RunOneFrame();
             });
         }
     }

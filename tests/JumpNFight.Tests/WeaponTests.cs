@@ -163,6 +163,7 @@ namespace JumpNFight.Tests
                 World.NPCs.Clear();
                 Step(Game, 1);
                 Assert.True(mines[0].IsActive);
+                Game.RunOneFrame();
                 var walker = AddWalker(mines[0].Moveable.X, 464, true);
                 Step(Game, 0.05);
                 Assert.Empty(mines);
