@@ -42,11 +42,12 @@ namespace XDL.Framework.Screens
 
         public virtual void Draw(SpriteBatch spriteBatch, Rectangle area, float y, Color color)
         {
+            float width = Size.X;
             float x = area.X;
             if (TextAlignment == TextAlign.Center)
-                x += (area.Width - Size.X) / 2;
+                x += (area.Width - width) / 2;
             else if (TextAlignment == TextAlign.Right)
-                x += area.Width - Size.X;
+                x += area.Width - width;
             spriteBatch.DrawString(Font, Text, new Vector2(x, y), color, 0, Vector2.Zero, Scale, SpriteEffects.None, 0);
         }
     }
