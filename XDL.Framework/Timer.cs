@@ -4,9 +4,9 @@ using Microsoft.Xna.Framework;
 namespace XDL.Framework
 {
     /// <summary>
-    /// One-shot countdown driven by Update. It signals once its duration has passed and then
-    /// stops; IsSignaled stays set until Start, Reset or Stop. Start on a running timer does
-    /// nothing, so it can be called every frame.
+    /// One-shot countdown driven by Update. IsSignaled is set only by the Update in which its
+    /// duration has passed; the timer then stops. Start on a running timer does nothing, so it
+    /// can be called every frame.
     /// </summary>
     public class Timer
     {
@@ -35,6 +35,7 @@ namespace XDL.Framework
 
         public void Update(GameTime gameTime)
         {
+            IsSignaled = false;
             if (!IsActive)
                 return;
 

@@ -14,7 +14,7 @@ namespace JumpNFight.Tests
         static readonly GameTime Tenth = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.1));
 
         [Fact]
-        public void SignalsOnceItsTimeHasPassedAndStaysSignaledUntilRestarted()
+        public void SignalsOnlyOnTheUpdateInWhichItsTimeHasPassed()
         {
             var timer = new Timer(TimeSpan.FromSeconds(0.25));
             timer.Update(Tenth);
@@ -25,7 +25,7 @@ namespace JumpNFight.Tests
             Assert.True(timer.IsSignaled);
             Assert.False(timer.IsActive);
             timer.Update(Tenth);
-            Assert.True(timer.IsSignaled);
+            Assert.False(timer.IsSignaled);
 
             timer.Reset(TimeSpan.FromSeconds(0.1));
             Assert.False(timer.IsSignaled);
