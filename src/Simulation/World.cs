@@ -410,8 +410,8 @@ namespace JumpNFight.Simulation
             if (weapon.Settings.Name == p.Weapon.Settings.Name)
             {
                 // Only a repeat of the player's current weapon is re-rolled, by stepping to the
-                // next entry and then raising the index to at least 2. With 13 weapons a roll of
-                // 12 wraps to 0 and becomes 2. Index 0 is never handed out from here, since Next
+                // next entry and then raising the index to at least 2. With 14 weapons a roll of
+                // 13 wraps to 0 and becomes 2. Index 0 is never handed out from here, since Next
                 // starts at 1.
                 index = (index + 1) % m_weapons.Count;
                 index = Math.Max(2, index); // better not to start on the pistol
