@@ -22,6 +22,7 @@ namespace JumpNFight.Tests
         readonly BlockingCollection<Action> m_work = new BlockingCollection<Action>();
         readonly Thread m_thread;
         internal JumpNFightGame Game;
+        internal GameScreen[] FirstFrameScreens;
 
         public GameHost()
         {
@@ -32,7 +33,12 @@ namespace JumpNFight.Tests
                 Game.Dispose();
             });
             m_thread.Start();
-            Run(() => { Game = new JumpNFightGame(); Game.RunOneFrame(); });
+            Run(() =>
+            {
+                Game = new JumpNFightGame();
+                Game.RunOneFrame();
+                FirstFrameScreens = ((ScreenManager)Game.Services.GetService(typeof(ScreenManager))).GetScreens();
+            });
         }
 
         public void Run(Action action)

@@ -12,7 +12,12 @@ namespace JumpNFight.Tests
 {
     public class MenuTests : GameTest
     {
-        public MenuTests(GameHost host) : base(host) { }
+        readonly GameScreen[] m_firstFrameScreens;
+
+        public MenuTests(GameHost host) : base(host)
+        {
+            m_firstFrameScreens = host.FirstFrameScreens;
+        }
 
         static readonly FieldInfo g_shouldExit = typeof(Game).GetField("_shouldExit", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -21,8 +26,9 @@ namespace JumpNFight.Tests
         {
             OnGame(() =>
             {
-                Game.RunOneFrame();
-                var menu = ToTitle();
+                Assert.Equal(2, m_firstFrameScreens.Length);
+                Assert.IsType<BackgroundScreen>(m_firstFrameScreens[0]);
+                var menu = Assert.IsType<MainMenuScreen>(m_firstFrameScreens[1]);
                 Assert.Equal(new[] { "Crate", "Mania", "PLAY", "OPTIONS", "EXIT" }, menu.Controls.Select(c => c.Text));
 
                 menu.HandleInput(Now, Press(Keys.Down));
@@ -75,7 +81,9 @@ namespace JumpNFight.Tests
 
                 menu.HandleInput(Now, Press(Keys.Up));
                 menu.HandleInput(Now, Press(Keys.Enter));
-                Top<MessageBoxScreen>().HandleInput(Now, Press(Keys.Enter));
+                var exitBox = Assert.IsType<MessageBoxScreen>(Screens.GetScreens().Last());
+                Assert.NotSame(box, exitBox);
+                exitBox.HandleInput(Now, Press(Keys.Enter));
                 Assert.True((bool)g_shouldExit.GetValue(Game));
                 g_shouldExit.SetValue(Game, false);
             });
