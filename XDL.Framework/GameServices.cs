@@ -13,27 +13,31 @@ namespace XDL.Framework
     /// </summary>
     public static class GameServices
     {
-        static Game m_game;
-        static ContentManager m_content;
-        static Dictionary<string, object> m_namedServices = new Dictionary<string, object>();
+        static Game g_game;
+        static ContentManager g_content;
+        static Dictionary<string, object> g_namedServices = new Dictionary<string, object>();
+        static EventDispatcher g_eventDispatcher = new EventDispatcher();
 
         public static Viewport Viewport { get; set; }
 
-        public static EventDispatcher EventDispatcher { get; private set; } = new EventDispatcher();
+        public static EventDispatcher EventDispatcher
+        {
+            get { return g_eventDispatcher; }
+        }
 
         /// <summary>
         /// Starts a fresh set of named services and events for this game.
         /// </summary>
         public static void EnableNamedServices(Game game)
         {
-            m_game = game;
-            m_namedServices = new Dictionary<string, object>();
-            EventDispatcher = new EventDispatcher();
+            g_game = game;
+            g_namedServices = new Dictionary<string, object>();
+            g_eventDispatcher = new EventDispatcher();
         }
 
         public static void RegisterContentFolder(string folder)
         {
-            m_content = new ContentManager(m_game.Services, folder);
+            g_content = new ContentManager(g_game.Services, folder);
         }
 
         /// <summary>
@@ -41,22 +45,22 @@ namespace XDL.Framework
         /// </summary>
         public static void AddService(string name, object service)
         {
-            m_namedServices.Add(name, service);
+            g_namedServices.Add(name, service);
         }
 
         public static T GetService<T>()
         {
-            return (T)m_game.Services.GetService(typeof(T));
+            return (T)g_game.Services.GetService(typeof(T));
         }
 
         public static T GetService<T>(string name)
         {
-            return (T)m_namedServices[name];
+            return (T)g_namedServices[name];
         }
 
         public static T LoadContent<T>(string asset)
         {
-            return m_content.Load<T>(asset);
+            return g_content.Load<T>(asset);
         }
     }
 }

@@ -12,10 +12,11 @@ namespace XDL.Framework
         /// <summary>
         /// 0 to 100 percent.
         /// </summary>
-        public int MusicVolume { get; set; } = 100;
+        public int MusicVolume { get; set; }
 
         public AudioManager(Game game, string settingsFile, string musicWaveBank, string soundWaveBank, string soundBank)
         {
+            MusicVolume = 100;
         }
 
         public void PlayCue(string cueName)

@@ -48,7 +48,8 @@ namespace XDL.Framework.OpenSteer
 
             var open = new PriorityQueue<int, int>();
             open.Enqueue(start, 0);
-            while (open.TryDequeue(out int cell, out int priority))
+            int cell, priority;
+            while (open.TryDequeue(out cell, out priority))
             {
                 if (cell == goal)
                     break;
@@ -74,7 +75,7 @@ namespace XDL.Framework.OpenSteer
 
             if (cost[goal] == int.MaxValue)
                 return path;
-            for (int cell = goal; cell != start; cell = previous[cell])
+            for (cell = goal; cell != start; cell = previous[cell])
                 path.Add(new Vector2i(cell % width, cell / width));
             path.Reverse();
             return path;

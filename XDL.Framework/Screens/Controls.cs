@@ -20,7 +20,7 @@ namespace XDL.Framework.Screens
         }
 
         public string Text { get; set; }
-        public float Scale { get; set; } = 1;
+        public float Scale { get; set; }
         public string FontName { get; set; }
         public TextAlign TextAlignment { get; set; }
         protected SpriteFont Font { get; private set; }
@@ -28,6 +28,7 @@ namespace XDL.Framework.Screens
         public TextElement(string text)
         {
             Text = text;
+            Scale = 1;
         }
 
         public virtual void LoadContent(ContentManager content, string defaultFontName)

@@ -20,10 +20,15 @@ namespace XDL.Framework.Screens
         public bool IsPopup { get; protected set; }
         public TimeSpan TransitionOnTime { get; protected set; }
         public TimeSpan TransitionOffTime { get; protected set; }
-        public float TransitionPosition { get; protected set; } = 1;
-        public ScreenState ScreenState { get; protected set; } = ScreenState.TransitionOn;
+        public float TransitionPosition { get; protected set; }
+        public ScreenState ScreenState { get; protected set; }
         public bool IsExiting { get; protected set; }
         public ScreenManager ScreenManager { get; set; }
+
+        protected GameScreen()
+        {
+            TransitionPosition = 1;
+        }
 
         public byte TransitionAlpha
         {

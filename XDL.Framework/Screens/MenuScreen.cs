@@ -15,8 +15,14 @@ namespace XDL.Framework.Screens
         const string DefaultFontName = "Fonts/Menu";
         int m_selectedItem;
 
-        public List<TextElement> Controls { get; private set; } = new List<TextElement>();
-        public Color TextColor { get; set; } = Color.White;
+        public List<TextElement> Controls { get; private set; }
+        public Color TextColor { get; set; }
+
+        protected MenuScreen()
+        {
+            Controls = new List<TextElement>();
+            TextColor = Color.White;
+        }
 
         MenuItem[] MenuItems
         {

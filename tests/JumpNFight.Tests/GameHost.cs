@@ -71,7 +71,7 @@ namespace JumpNFight.Tests
     [Collection("Game")]
     public abstract class GameTest
     {
-        static TimeSpan s_clock = TimeSpan.FromSeconds(100);
+        static TimeSpan g_clock = TimeSpan.FromSeconds(100);
         protected static readonly TimeSpan Frame = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
         readonly GameHost m_host;
 
@@ -84,7 +84,7 @@ namespace JumpNFight.Tests
         internal ScreenManager Screens { get { return (ScreenManager)Game.Services.GetService(typeof(ScreenManager)); } }
         internal World World { get { return GameServices.GetService<World>(); } }
         internal Player Player1 { get { return World.Players[0]; } }
-        internal static GameTime Now { get { return new GameTime(s_clock, Frame); } }
+        internal static GameTime Now { get { return new GameTime(g_clock, Frame); } }
 
         protected void OnGame(Action action)
         {
@@ -96,7 +96,7 @@ namespace JumpNFight.Tests
             var screens = (ScreenManager)game.Services.GetService(typeof(ScreenManager));
             for (int i = 0; i < seconds * 60; i++)
             {
-                s_clock += Frame;
+                g_clock += Frame;
                 GameServices.EventDispatcher.Update(Now);
                 screens.Update(Now);
             }
@@ -174,14 +174,14 @@ namespace JumpNFight.Tests
             return gameplay;
         }
 
-        static int s_nextWalkerID = 100000;
+        static int g_nextWalkerID = 100000;
 
         /// <summary>
         /// A walker placed at (x, y) pixels; the row 14 floor has its centre at y = 464.
         /// </summary>
         internal BadGuy AddWalker(float x, float y, bool runningRight, bool isSuper = false)
         {
-            var walker = new BadGuy(s_nextWalkerID++, Game, isSuper) { IsRunningRight = runningRight };
+            var walker = new BadGuy(g_nextWalkerID++, Game, isSuper) { IsRunningRight = runningRight };
             walker.Moveable.Teleport(new Vector2(x, y));
             World.NPCs.Add(walker);
             return walker;
