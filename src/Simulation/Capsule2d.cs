@@ -28,8 +28,6 @@ namespace JumpNFight.Simulation
             // anything else as vertical, so diagonal rays get a wrong inner box.
             if (r.Direction.Y == 0f)
             {
-                // A negative direction yields Min above Max on that axis; the box is built without
-                // reordering.
                 m_innerBBox = new BoundingBox(
                     new Vector3(r.Position.X, r.Position.Y - radius, 0f),
                     new Vector3(r.Position.X + length * r.Direction.X, r.Position.Y + radius, 0f)
@@ -42,6 +40,8 @@ namespace JumpNFight.Simulation
                     new Vector3(r.Position.X + radius, r.Position.Y + length * r.Direction.Y, 0f)
                     );
             }
+            // A negative direction yields Min above Max on that axis, so the corners are ordered.
+            m_innerBBox = new BoundingBox(Vector3.Min(m_innerBBox.Min, m_innerBBox.Max), Vector3.Max(m_innerBBox.Min, m_innerBBox.Max));
         }
         
         public bool Intersects(BoundingBox box)

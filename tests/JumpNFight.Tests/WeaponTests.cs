@@ -42,6 +42,10 @@ namespace JumpNFight.Tests
                 Step(Game, 0.3);
                 Assert.Equal(100 - Player1.Weapon.Settings.Damage, walker.Health);
                 Game.RunOneFrame();
+
+                // A thick shot's step to the left that passes the walker between its two ends.
+                var step = World.Intersect(new Vector3(walker.Moveable.X + 40, walker.Moveable.Y, 0), -Vector3.UnitX, 80, 2);
+                Assert.Equal(walker.ID, step.Value.TargetID);
             });
         }
 
