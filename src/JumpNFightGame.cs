@@ -182,8 +182,8 @@ namespace JumpNFight
             // target is fully redrawn.
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
             
-            // Compares only the screen's shape, not the render target's, to pick the axis to fit.
-            var hasWideRatio = viewport.Width > viewport.Height;
+            // A screen wider than the render target's 3:2 fits its height, a narrower one its width.
+            var hasWideRatio = viewport.Width * m_renderTexture.Height > viewport.Height * m_renderTexture.Width;
 
             int width = viewport.Width;
             int height = viewport.Height;

@@ -20,6 +20,7 @@ namespace JumpNFight.Tests
         }
 
         static readonly FieldInfo g_shouldExit = typeof(Game).GetField("_shouldExit", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly MethodInfo g_draw = typeof(Game).GetMethod("Draw", BindingFlags.NonPublic | BindingFlags.Instance);
 
         [Fact]
         public void StartShowsTheTitleMenuAndTheArrowsMoveTheSelection()
@@ -36,6 +37,23 @@ namespace JumpNFight.Tests
                 Assert.IsType<OptionsPopup>(Screens.GetScreens().Last());
 
                 Game.RunOneFrame();
+
+                // On a 4:3 screen the 3:2 picture fits the width, with black bars above and below.
+                var graphics = (GraphicsDeviceManager)Game.Services.GetService(typeof(IGraphicsDeviceManager));
+                graphics.IsFullScreen = false;
+                graphics.PreferredBackBufferWidth = 1024;
+                graphics.PreferredBackBufferHeight = 768;
+                graphics.ApplyChanges();
+                Game.RunOneFrame();
+                g_draw.Invoke(Game, new object[] { Now });
+                var pixels = new Color[1024 * 768];
+                Game.GraphicsDevice.GetBackBufferData(pixels);
+                Assert.Equal(Color.Black, pixels[10 * 1024 + 512]);
+                Assert.NotEqual(Color.Black, pixels[384 * 1024]);
+                graphics.IsFullScreen = true;
+                graphics.PreferredBackBufferWidth = 1280;
+                graphics.PreferredBackBufferHeight = 800;
+                graphics.ApplyChanges();
             });
         }
 
