@@ -147,9 +147,9 @@ namespace JumpNFight.Screens
 
         public override void Draw(GameTime gameTime)
         {
-            // BackToFront with layer depth 0 everywhere leaves the draw order to the calls below.
+            // Deferred draws in the order of the calls below, back to front.
             // PointClamp keeps the pixel art sharp when it is scaled up.
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
             // First draw the background
             spriteBatch.Draw(m_world.Map.Background, new Rectangle(0, 0, m_world.Width * 32, m_world.Height * 32), Color.White);
 

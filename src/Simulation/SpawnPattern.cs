@@ -74,13 +74,12 @@ namespace JumpNFight.Simulation
             if (m_timer.IsSignaled)
             {
                 m_currentIndex++;
-                Spawn = true;
-                // After the last entry the pattern goes inactive. Spawn is still true on that
-                // step, and reading SpawnDirection then throws.
+                // After the last entry the pattern goes inactive and spawns nothing more.
                 if (m_currentIndex >= m_pattern.Length)
                 {
                     IsActive = false;
                 }
+                Spawn = IsActive;
                 m_timer.Reset();
             }
 

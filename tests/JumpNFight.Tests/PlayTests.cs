@@ -1,6 +1,8 @@
+using System;
 using System.Linq;
 using JumpNFight.Simulation;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using XDL.Framework;
 using XDL.Framework.Input;
@@ -104,7 +106,7 @@ namespace JumpNFight.Tests
         {
             OnGame(() =>
             {
-                StartPlaying();
+                var gameplay = StartPlaying();
                 PlacePlayer(80, 176, true);
                 World.NPCs.Clear();
                 Assert.True(StepUntil(() => World.NPCs.Any(), 3));
@@ -122,6 +124,29 @@ namespace JumpNFight.Tests
                 AddWalker(80, 176, true);
                 Step(Game, 0.1);
                 Assert.False(Player1.IsAlive);
+
+                // However many walkers are drawn, the wall in front covers them.
+                for (int i = 0; i < 20; i++)
+                    AddWalker(16, 300, true);
+                var frame = new RenderTarget2D(Game.GraphicsDevice, 768, 512);
+                Game.GraphicsDevice.SetRenderTarget(frame);
+                gameplay.Draw(Now);
+                Game.GraphicsDevice.SetRenderTarget(null);
+                var drawn = new Color[1];
+                var wall = new Color[1];
+                frame.GetData(0, new Rectangle(16, 300, 1, 1), drawn, 0, 1);
+                World.Map.Foreground.GetData(0, new Rectangle(16, 300, 1, 1), wall, 0, 1);
+                Assert.Equal(wall[0], drawn[0]);
+
+                // A pattern spawns once per entry, then nothing.
+                var pattern = new SpawnPattern(TimeSpan.Zero, TimeSpan.FromSeconds(1), "R");
+                pattern.Start();
+                var second = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1));
+                pattern.Update(second);
+                Assert.True(pattern.Spawn);
+                Assert.Equal(SpawnPattern.Direction.Right, pattern.SpawnDirection);
+                pattern.Update(second);
+                Assert.False(pattern.Spawn);
             });
         }
 
