@@ -33,14 +33,15 @@ namespace JumpNFight.Screens
         {
             m_grenadeLauncherWS = GameServices.GetService<BalisticWeaponSystemBase>(WeaponSystemName);
             m_weaponTexture = Content.Load<Texture2D>(m_grenadeLauncherWS.Settings.Name + "Bullet");
-            // The inactive texture is optional. If it doesn't exist it stays null and inactive
-            // projectiles are drawn with a null texture.
+            // The inactive texture is optional. If it doesn't exist inactive projectiles are drawn
+            // with the active texture.
             try
             {
                 m_inactiveWeaponTexture = Content.Load<Texture2D>(m_grenadeLauncherWS.Settings.Name + "InactiveBullet");
             }
             catch (ContentLoadException)
             {
+                m_inactiveWeaponTexture = m_weaponTexture;
             }
             m_debugFont = Content.Load<SpriteFont>("Debug");
             m_blankTexture = Content.Load<Texture2D>("Blank");

@@ -343,10 +343,9 @@ namespace JumpNFight.Screens
                             player.Weapon.Settings.FireAnimationDuration.TotalSeconds;
                         // Outside 0 to 1 the shot is either in the future or already over, so
                         // frame 0 is used.
-                        if (firingAnimationTime >= 0 && firingAnimationTime <= 1.0)
+                        if (firingAnimationTime >= 0 && firingAnimationTime < 1.0)
                         {
-                            // The firing strip is 16-pixel frames laid out horizontally. At
-                            // exactly 1.0 the index equals numFrames, one past the last frame.
+                            // The firing strip is 16-pixel frames laid out horizontally.
                             int numFrames = img.Width / 16;
                             firingFrame = (int)(firingAnimationTime * numFrames);
                         }

@@ -62,7 +62,7 @@ namespace JumpNFight.Weapons
                 Kill();
                 return;
             }
-            if (World.IsOutside(new Rectangle((int)Moveable.X - (Moveable.Width / 2), (int)Moveable.Y - (Moveable.Width / 2), Moveable.Width, Moveable.Height)))
+            if (World.IsOutside(new Rectangle((int)Moveable.X - (Moveable.Width / 2), (int)Moveable.Y - (Moveable.Height / 2), Moveable.Width, Moveable.Height)))
             {
                 Kill();
             }
