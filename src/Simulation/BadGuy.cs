@@ -41,8 +41,8 @@ namespace JumpNFight.Simulation
         {
             if (IsAlive)
             {
-                // Live enemies move constantly in their current direction. Messages 1, 2 and 20001
-                // are the only things that change it.
+                // Live enemies move constantly in their current direction. Hitting a left or right
+                // tile and being scared by the mask are the only things that change it.
                 Moveable.Move(new Vector2(IsRunningRight ? 1 : -1, 0));
             }
             base.Update(gameTime);
@@ -52,11 +52,11 @@ namespace JumpNFight.Simulation
         {
             switch (msgId)
             {
-                case 1:
+                case World.HitLeftTileEvent:
                     IsRunningRight = true;
                     break;
 
-                case 2:
+                case World.HitRightTileEvent:
                     IsRunningRight = false;
                     break;
 
@@ -72,7 +72,7 @@ namespace JumpNFight.Simulation
                     break;
 
 
-                case 20001:
+                case TheMaskWeaponSystem.BouhEvent:
                     IsRunningRight = !IsRunningRight;
                     break;
 

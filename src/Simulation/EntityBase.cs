@@ -101,7 +101,7 @@ namespace JumpNFight.Simulation
                             // where the disc hit. The half height is added to the target's centre
                             // Y.
                             int y = (int)(args.TargetPosition.Y + (Moveable.Height / 2) - args.DiscPosition.Y);
-                            GameServices.EventDispatcher.PostEvent(args.OwnerID, 2002, null);
+                            GameServices.EventDispatcher.PostEvent(args.OwnerID, Player.RegisterKillEvent, null);
                             // Kill must run before Slice, so the body is already in its dead state
                             // when it is cut.
                             Kill(gameTime, Vector2.Zero);

@@ -21,7 +21,7 @@ namespace JumpNFight.Simulation
 
         public override int NPCType
         {
-            get { return 2; }
+            get { return TYPE_FLYINGBADGUY; }
         }
 
         public override Moveable Moveable

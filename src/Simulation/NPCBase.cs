@@ -33,9 +33,9 @@ namespace JumpNFight.Simulation
                         IsFireDamage = args.IsFireDamage;
                         if (Health <= 0)
                         {
-                            // A killing blow sends a 2002 event to the weapon's owner before the
+                            // A killing blow sends a kill event to the weapon's owner before the
                             // kill is applied.
-                            GameServices.EventDispatcher.PostEvent(args.OwnerID, 2002, null);
+                            GameServices.EventDispatcher.PostEvent(args.OwnerID, Player.RegisterKillEvent, null);
                             Kill(gameTime, args.Velocity);
                         }
                     }

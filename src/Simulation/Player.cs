@@ -134,11 +134,11 @@ namespace JumpNFight.Simulation
                     Score += 100;
                     break;
                 // Crate pickup: resetting the last fire time lets the new weapon fire at once.
-                case 3001:
+                case Crate.HitEvent:
                     Weapon = ((CrateHitEventArgs)e).Weapon;
                     m_lastFireTime = TimeSpan.Zero;
                     break;
-                case 10001:
+                case FlameThrowerWeaponSystem.FryEvent:
                     FlameWeaponHitEventArgs hitArgs = (FlameWeaponHitEventArgs)e;
                     // Flame hit throws the player upward with a small random sideways push.
                     this.Moveable.Push(new Vector2(Rnd.Next(-10, 10), -200));

@@ -77,11 +77,11 @@ namespace JumpNFight.Weapons
         {
             switch (msgId)
             {
-                // Messages 1 to 4 all mean the projectile touched a wall.
-                case 1:
-                case 2:
-                case 3:
-                case 4:
+                // The four tile hits all mean the projectile touched a wall.
+                case World.HitLeftTileEvent:
+                case World.HitRightTileEvent:
+                case World.HitTopTileEvent:
+                case World.HitBottomTileEvent:
                     HitWall = true;
                     break;
 

@@ -167,9 +167,10 @@ namespace JumpNFight.Weapons
             else
             {
                 int owner = tag;
-                // Event 1002 tells the target it was hit; 2001 goes back to the shooter.
-                GameServices.EventDispatcher.PostEvent(intersection.TargetID, 1002, new WeaponHitEventArgs(owner, Settings));
-                GameServices.EventDispatcher.PostEvent(owner, 2001, null);
+                // A hit event tells the target it was hit; a register-hit event goes back to the
+                // shooter.
+                GameServices.EventDispatcher.PostEvent(intersection.TargetID, EntityBase.HitEvent, new WeaponHitEventArgs(owner, Settings));
+                GameServices.EventDispatcher.PostEvent(owner, Player.RegisterHitEvent, null);
             }
 
             if (ShakeWorldOnHit)

@@ -36,12 +36,12 @@ namespace JumpNFight.Weapons
         {
             switch (msgId)
             {
-                // Messages 1 to 4 count as wall hits. On the second hit the disc is killed and the
-                // message is consumed.
-                case 1:
-                case 2:
-                case 3:
-                case 4:
+                // The four tile hits count as wall hits. On the second hit the disc is killed and
+                // the message is consumed.
+                case World.HitLeftTileEvent:
+                case World.HitRightTileEvent:
+                case World.HitTopTileEvent:
+                case World.HitBottomTileEvent:
                     m_hitWallCount++;
                     break;
             }

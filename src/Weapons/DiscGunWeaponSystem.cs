@@ -31,7 +31,7 @@ namespace JumpNFight.Weapons
 
         /// <summary>
         /// Sends a disc hit to every live enemy and player the disc overlaps. Only enemy hits
-        /// credit the owner with 2001.
+        /// credit the owner with a register-hit event.
         /// </summary>
         protected override bool Intersect(BalisticWeaponBase weapon)
         {
@@ -41,7 +41,7 @@ namespace JumpNFight.Weapons
                 {
                     int owner = weapon.OwnerID;
                     GameServices.EventDispatcher.PostEvent(b.ID, HitEvent, new DiscHitEventArgs(owner, Settings, weapon.Moveable.Position, b.Moveable.Position));
-                    GameServices.EventDispatcher.PostEvent(owner, 2001, null);
+                    GameServices.EventDispatcher.PostEvent(owner, Player.RegisterHitEvent, null);
                 }
             }
             foreach (Player p in World.Players)

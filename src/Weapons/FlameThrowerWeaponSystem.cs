@@ -167,8 +167,8 @@ namespace JumpNFight.Weapons
                     // builds up over time.
                     if (badGuy.Moveable.Intersects(bs))
                     {
-                        GameServices.EventDispatcher.PostEvent(badGuy.ID, 1002, new WeaponHitEventArgs(item.OwnerID, Settings));
-                        GameServices.EventDispatcher.PostEvent(item.OwnerID, 2001, null);
+                        GameServices.EventDispatcher.PostEvent(badGuy.ID, EntityBase.HitEvent, new WeaponHitEventArgs(item.OwnerID, Settings));
+                        GameServices.EventDispatcher.PostEvent(item.OwnerID, Player.RegisterHitEvent, null);
                     }
                 }
             }

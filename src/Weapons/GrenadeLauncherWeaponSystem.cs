@@ -81,8 +81,8 @@ namespace JumpNFight.Weapons
                             vel = 500f * Vector2.Normalize(d);
                         }
                         GameServices.EventDispatcher.PostEvent(b.ID, EntityBase.HitEvent, new WeaponHitEventArgs(ownerId, Settings){Velocity = vel});
-                        // One 2001 event goes to the owner for each enemy caught in the blast.
-                        GameServices.EventDispatcher.PostEvent(ownerId, 2001, null);
+                        // One register-hit event goes to the owner for each enemy caught in the blast.
+                        GameServices.EventDispatcher.PostEvent(ownerId, Player.RegisterHitEvent, null);
                     }
                 }
             }

@@ -58,8 +58,8 @@ namespace JumpNFight.Weapons
         }
 
         /// <summary>
-        /// Posts a hit to every living NPC within 150 units and a 2001 event to the owner once per
-        /// NPC hit.
+        /// Posts a hit to every living NPC within 150 units and a register-hit event to the owner once
+        /// per NPC hit.
         /// </summary>
         protected void Blast(int ownerId, Vector2 position)
         {
@@ -87,8 +87,8 @@ namespace JumpNFight.Weapons
                         else
                             velocity = 500.0f * Vector2.Normalize(delta);
                         
-                        GameServices.EventDispatcher.PostEvent(badGuy.ID, 1002, new WeaponHitEventArgs(ownerId, Settings) { Velocity = velocity });
-                        GameServices.EventDispatcher.PostEvent(ownerId, 2001, null);
+                        GameServices.EventDispatcher.PostEvent(badGuy.ID, EntityBase.HitEvent, new WeaponHitEventArgs(ownerId, Settings) { Velocity = velocity });
+                        GameServices.EventDispatcher.PostEvent(ownerId, Player.RegisterHitEvent, null);
                     }
                 }
             }

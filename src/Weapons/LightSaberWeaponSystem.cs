@@ -44,10 +44,10 @@ namespace JumpNFight.Weapons
                         {
                             if (npc.IsAlive && npc.Moveable.Intersects(hitBox))
                             {
-                                // Every live NPC in the box is hit with event 8001, and the
-                                // shooter gets a 2001 for each one.
-                                GameServices.EventDispatcher.PostEvent(npc.ID, 8001, new DiscHitEventArgs(ownerID, Settings, new Vector2(position.X, position.Y), npc.Moveable.Position));
-                                GameServices.EventDispatcher.PostEvent(ownerID, 2001, null);
+                                // Every live NPC in the box gets a disc hit, and the shooter
+                                // gets a register-hit event for each one.
+                                GameServices.EventDispatcher.PostEvent(npc.ID, DiscGunWeaponSystem.HitEvent, new DiscHitEventArgs(ownerID, Settings, new Vector2(position.X, position.Y), npc.Moveable.Position));
+                                GameServices.EventDispatcher.PostEvent(ownerID, Player.RegisterHitEvent, null);
                             }
                         }
             m_audio.PlayCue(Settings.Name + "/Fire");

@@ -107,7 +107,7 @@ namespace JumpNFight.Weapons
                         force = 500 * Vector2.Normalize(dist);
                     }
 
-                    GameServices.EventDispatcher.PostEvent(npc.ID, 1002, new WeaponHitEventArgs(tag, Settings) { Velocity = force });
+                    GameServices.EventDispatcher.PostEvent(npc.ID, EntityBase.HitEvent, new WeaponHitEventArgs(tag, Settings) { Velocity = force });
                     // One hit credit for each NPC caught, so a single rocket can score many times.
                     GameServices.EventDispatcher.PostEvent(tag, Player.RegisterHitEvent, null);
                 }
