@@ -129,10 +129,10 @@ namespace JumpNFight.Screens
                     for (int i = 0; i < numParticles; ++i)
                     {
                         // For tile X = 3 this gives x between 96 and 128.
-                        float x = MathHelper.Lerp(tile.X * 32, (tile.X + 1) * 32, (float) g_rnd.NextDouble());
+                        float x = MathHelper.Lerp(tile.X * World.UnitToPixel, (tile.X + 1) * World.UnitToPixel, (float) g_rnd.NextDouble());
                         // For tile Y = 2 this gives y = 3 * 32 - 5 = 91, so the particles sit 5
                         // pixels above the bottom of the tile.
-                        m_baseFire.AddParticle(new Vector3(x, (tile.Y + 1) * 32 - 5, 0), new Vector3(0, 0, 0));
+                        m_baseFire.AddParticle(new Vector3(x, (tile.Y + 1) * World.UnitToPixel - 5, 0), new Vector3(0, 0, 0));
                     }
                 }
                 // Resetting only after a signal keeps the emission periodic instead of every
@@ -151,11 +151,11 @@ namespace JumpNFight.Screens
             // PointClamp keeps the pixel art sharp when it is scaled up.
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
             // First draw the background
-            spriteBatch.Draw(m_world.Map.Background, new Rectangle(0, 0, m_world.Width * 32, m_world.Height * 32), Color.White);
+            spriteBatch.Draw(m_world.Map.Background, new Rectangle(0, 0, m_world.Width * World.UnitToPixel, m_world.Height * World.UnitToPixel), Color.White);
 
             // ... then render the crates - they may be behind the actual level
             spriteBatch.Draw(m_crateTexture,
-                new Rectangle(m_world.Crate.Tile.X * 32, m_world.Crate.Tile.Y * 32, 32, 32),
+                new Rectangle(m_world.Crate.Tile.X * World.UnitToPixel, m_world.Crate.Tile.Y * World.UnitToPixel, World.UnitToPixel, World.UnitToPixel),
                 Color.White);
 
             // ... then render the NPCs
@@ -372,7 +372,7 @@ namespace JumpNFight.Screens
             }
 
             // ...finally render the foreground, which is on top of everything
-            spriteBatch.Draw(m_world.Map.Foreground, new Rectangle(0, 0, m_world.Width * 32, m_world.Height * 32), Color.White);
+            spriteBatch.Draw(m_world.Map.Foreground, new Rectangle(0, 0, m_world.Width * World.UnitToPixel, m_world.Height * World.UnitToPixel), Color.White);
 
             // ... render messages
             const float kScale = 2.0f;

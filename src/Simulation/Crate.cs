@@ -17,8 +17,8 @@ namespace JumpNFight.Simulation
             set
             {
                 m_position = value;
-                m_bbox.Min = new Vector3(m_position.X * 32, m_position.Y * 32, 0);
-                m_bbox.Max = new Vector3((m_position.X + 1) * 32, (m_position.Y + 1) * 32, 0);
+                m_bbox.Min = new Vector3(m_position.X * World.UnitToPixel, m_position.Y * World.UnitToPixel, 0);
+                m_bbox.Max = new Vector3((m_position.X + 1) * World.UnitToPixel, (m_position.Y + 1) * World.UnitToPixel, 0);
             }
         }
 

@@ -113,9 +113,9 @@ namespace JumpNFight.Simulation
         {
             Position = position;
             // Floor keeps tiles correct for negative coordinates, where a plain cast would round
-            // toward zero; the 32 divisor assumes 32-pixel tiles.
-            TileX = (int)Math.Floor(Position.X / 32f);
-            TileY = (int)Math.Floor(Position.Y / 32f);
+            // toward zero.
+            TileX = (int)Math.Floor(Position.X / World.UnitToPixel);
+            TileY = (int)Math.Floor(Position.Y / World.UnitToPixel);
 
             // Width / 2 is integer division, so odd sizes lose half a pixel on each side.
             m_bbox.Min = new Vector3(
@@ -136,8 +136,8 @@ namespace JumpNFight.Simulation
             Position.X += dt * Velocity.X;
             Position.Y += dt * Velocity.Y;
 
-            TileX = (int)Math.Floor(Position.X / 32f);
-            TileY = (int)Math.Floor(Position.Y / 32f);
+            TileX = (int)Math.Floor(Position.X / World.UnitToPixel);
+            TileY = (int)Math.Floor(Position.Y / World.UnitToPixel);
 
             m_bbox.Min = new Vector3(
                 Position.X - Width / 2,

@@ -64,7 +64,7 @@ namespace JumpNFight.Simulation
 
             // Tiles are drawn at 32 pixels, twice their 16-pixel source size, so a 40x25 map gives
             // a 1280x800 texture.
-            RenderTarget2D renderTarget = new RenderTarget2D(device, Width * 32, Height * 32);
+            RenderTarget2D renderTarget = new RenderTarget2D(device, Width * World.UnitToPixel, Height * World.UnitToPixel);
 
             device.SetRenderTarget(renderTarget);
             device.Clear(Color.Transparent);
@@ -84,7 +84,7 @@ namespace JumpNFight.Simulation
                         Vector2i tileCoord = new Vector2i(pair.Key % layer.Width, pair.Key / layer.Width);
                         Vector2i textureCoord = new Vector2i(pair.Value % Tileset.Width, pair.Value / Tileset.Width);
 
-                        batch.Draw(Tileset.TilesetTexture, new Rectangle(tileCoord.X * 32, tileCoord.Y * 32, 32, 32),
+                        batch.Draw(Tileset.TilesetTexture, new Rectangle(tileCoord.X * World.UnitToPixel, tileCoord.Y * World.UnitToPixel, World.UnitToPixel, World.UnitToPixel),
                             new Rectangle(textureCoord.X * 16, textureCoord.Y * 16, 16, 16), Color.White);
                     }
                 }

@@ -17,6 +17,7 @@ namespace JumpNFight.Simulation
     internal class World : GameComponent, IEventDispatcherClient
     {
         public const int MaxPlayers = 2;
+        public const int MaxNPCs = 32;
         public const int HitLeftTileEvent = 1;
         public const int HitRightTileEvent = 2;
         public const int HitTopTileEvent = 3;
@@ -238,13 +239,12 @@ namespace JumpNFight.Simulation
         {
             if (AllPlayersDead) return;
 
-            // UnitToPixel (32) doubles as the cap on live NPCs. Spawn requests past that cap are
-            // dropped silently.
-            if (m_npcActors.Count < UnitToPixel)
+            // Spawn requests past the cap on live NPCs are dropped silently.
+            if (m_npcActors.Count < MaxNPCs)
             {
                 var badGuy = new BadGuy(m_nextBadGuyID++, Game, isSuperBadGuy);
                 badGuy.IsRunningRight = dir == SpawnPattern.Direction.Right;
-                badGuy.Moveable.Position = new Vector2(12 * 32, 16);
+                badGuy.Moveable.Position = new Vector2(12 * UnitToPixel, 16);
                 badGuy.Moveable.TileX = WorldToMapUnit(badGuy.Moveable.Position.X);
                 badGuy.Moveable.TileY = WorldToMapUnit(badGuy.Moveable.Position.Y);
                 m_npcActors.Add(badGuy);
@@ -255,7 +255,7 @@ namespace JumpNFight.Simulation
         {
             if (AllPlayersDead) return;
 
-            if (m_npcActors.Count < UnitToPixel)
+            if (m_npcActors.Count < MaxNPCs)
             {
                 int flyingBadGuyCount = 0;
                 foreach (NPCBase n in m_npcActors)
@@ -271,7 +271,7 @@ namespace JumpNFight.Simulation
                 }
 
                 var badGuy = new FlyingBadGuy(m_nextBadGuyID++, Game, index);
-                badGuy.Moveable.Position = new Vector2(13 * 32, 0);
+                badGuy.Moveable.Position = new Vector2(13 * UnitToPixel, 0);
                 badGuy.Moveable.TileX = WorldToMapUnit(badGuy.Moveable.Position.X);
                 badGuy.Moveable.TileY = WorldToMapUnit(badGuy.Moveable.Position.Y);
                 m_npcActors.Add(badGuy);

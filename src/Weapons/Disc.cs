@@ -15,7 +15,7 @@ namespace JumpNFight.Weapons
         public Disc(World world, int playerId, Vector2 position, Vector2 velocity)
             : base(world, playerId, position, velocity)
         {
-            Lifetime = 10;
+            Lifetime = Configuration.DiscLifetime;
             // With elasticity 1 the disc bounces back at full speed, and with mass 0 it is
             // presumably unaffected by gravity.
             m_moveable = new ElasticMoveable(GetNextID()) { Elasticity = 1.0f };
@@ -28,8 +28,8 @@ namespace JumpNFight.Weapons
             m_moveable.MaxSpeed = 700;
             // Floor keeps negative positions on the right tile. For example, x = -5 gives tile -1,
             // not 0.
-            m_moveable.TileX = (int)Math.Floor(Moveable.X / 32f);
-            m_moveable.TileY = (int)Math.Floor(Moveable.Y / 32f);
+            m_moveable.TileX = (int)Math.Floor(Moveable.X / World.UnitToPixel);
+            m_moveable.TileY = (int)Math.Floor(Moveable.Y / World.UnitToPixel);
         }
 
         public override bool ProcessEvent(GameTime gameTime, int msgId, EventArgs e)

@@ -26,8 +26,8 @@ namespace JumpNFight.Weapons
             m_moveable.MaxSpeed = 450;
             // The starting tile uses 32-unit tiles. Floor keeps negative coordinates in the
             // correct tile.
-            m_moveable.TileX = (int)System.Math.Floor(Moveable.Position.X / 32f);
-            m_moveable.TileY = (int)System.Math.Floor(Moveable.Position.Y / 32f);
+            m_moveable.TileX = (int)System.Math.Floor(Moveable.Position.X / World.UnitToPixel);
+            m_moveable.TileY = (int)System.Math.Floor(Moveable.Position.Y / World.UnitToPixel);
         }
     }
 }

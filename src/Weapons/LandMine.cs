@@ -44,8 +44,8 @@ namespace JumpNFight.Weapons
 
             // Tile coordinates assume 32-pixel tiles; Floor keeps negative positions on the
             // correct tile, e.g. -5 -> -1.
-            m_moveable.TileX = (int)Math.Floor(Moveable.Position.X / 32);
-            m_moveable.TileY = (int)Math.Floor(Moveable.Position.Y / 32);
+            m_moveable.TileX = (int)Math.Floor(Moveable.Position.X / World.UnitToPixel);
+            m_moveable.TileY = (int)Math.Floor(Moveable.Position.Y / World.UnitToPixel);
         }
 
         public override void Update(GameTime gameTime)
