@@ -10,12 +10,11 @@ using XDL.Framework.Screens;
 namespace JumpNFight.Screens
 {
     /// <summary>
-    /// Draws every live projectile of the weapon system registered under WeaponSystemName. The
-    /// field name is generic despite saying grenade.
+    /// Draws every live projectile of the weapon system registered under WeaponSystemName.
     /// </summary>
     abstract class BalisticWSRendererBase : DrawableGameComponent
     {
-        private BalisticWeaponSystemBase m_grenadeLauncherWS = null;
+        private BalisticWeaponSystemBase m_weaponSystem = null;
         private Texture2D m_weaponTexture;
         private Texture2D m_inactiveWeaponTexture;
         private SpriteFont m_debugFont;
@@ -31,13 +30,13 @@ namespace JumpNFight.Screens
 
         protected override void LoadContent()
         {
-            m_grenadeLauncherWS = GameServices.GetService<BalisticWeaponSystemBase>(WeaponSystemName);
-            m_weaponTexture = Content.Load<Texture2D>(m_grenadeLauncherWS.Settings.Name + "Bullet");
+            m_weaponSystem = GameServices.GetService<BalisticWeaponSystemBase>(WeaponSystemName);
+            m_weaponTexture = Content.Load<Texture2D>(m_weaponSystem.Settings.Name + "Bullet");
             // The inactive texture is optional. If it doesn't exist inactive projectiles are drawn
             // with the active texture.
             try
             {
-                m_inactiveWeaponTexture = Content.Load<Texture2D>(m_grenadeLauncherWS.Settings.Name + "InactiveBullet");
+                m_inactiveWeaponTexture = Content.Load<Texture2D>(m_weaponSystem.Settings.Name + "InactiveBullet");
             }
             catch (ContentLoadException)
             {
@@ -52,7 +51,7 @@ namespace JumpNFight.Screens
             // The origin is half the texture size, but the destination rectangle is double the
             // texture size.
             Vector2 origin = new Vector2((float)(m_weaponTexture.Width / 2), (float)(m_weaponTexture.Height / 2));
-            foreach (BalisticWeaponBase wpn in m_grenadeLauncherWS.Entities)
+            foreach (BalisticWeaponBase wpn in m_weaponSystem.Entities)
             {
                 Vector2 pos = wpn.Moveable.Position;
                 // The destination rectangle is twice the texture size, so sprites are drawn at 2x

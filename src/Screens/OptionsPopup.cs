@@ -88,7 +88,7 @@ namespace JumpNFight.Screens
         /// <summary>
         /// Toggles between Gamepad and ArrowKeys; any other stored type becomes Gamepad.
         /// </summary>
-        private void ChangePlayerIndex(IndexedMenuItem menuItem)
+        private void ToggleInputDevice(IndexedMenuItem menuItem)
         {
             int i = (int)menuItem.Index;
 
@@ -108,7 +108,7 @@ namespace JumpNFight.Screens
         /// </summary>
         void ChangePlayerInput(object sender, EventArgs e)
         {
-            ChangePlayerIndex((IndexedMenuItem)sender);
+            ToggleInputDevice((IndexedMenuItem)sender);
         }
     }
 }

@@ -7,7 +7,7 @@ namespace JumpNFight.Simulation
     /// </summary>
     class CrateMessage
     {
-        float m_spawTime;
+        float m_spawnTime;
         public Vector2 Position;
         public string Message { get; private set; }
         public bool IsActive { get; private set; }
@@ -19,7 +19,7 @@ namespace JumpNFight.Simulation
             IsActive = true;
             Position = position;
             Message = msg;
-            m_spawTime = (float)gameTime.TotalGameTime.TotalSeconds;
+            m_spawnTime = (float)gameTime.TotalGameTime.TotalSeconds;
         }
         
         public void Update(GameTime gameTime)
@@ -27,7 +27,7 @@ namespace JumpNFight.Simulation
             float currentTimeSeconds = (float)gameTime.TotalGameTime.TotalSeconds;
 
             // Expiry is checked before moving, so a message does not move on the frame it expires.
-            if (currentTimeSeconds - m_spawTime > Configuration.CrateMessageLifetime)
+            if (currentTimeSeconds - m_spawnTime > Configuration.CrateMessageLifetime)
             {
                 IsActive = false;
                 return;

@@ -63,8 +63,8 @@ namespace JumpNFight.Simulation
         List<Vector2i> m_path;
         AudioManager m_audio;
 
-        static Vector3 g_leftTrust = Vector3.Normalize(new Vector3(-1, 1, 0));
-        static Vector3 g_rightTrust = Vector3.Normalize(new Vector3(1, 1, 0));
+        static Vector3 g_leftThrust = Vector3.Normalize(new Vector3(-1, 1, 0));
+        static Vector3 g_rightThrust = Vector3.Normalize(new Vector3(1, 1, 0));
 
         FlyingMoveable m_moveable = null;
 
@@ -149,8 +149,8 @@ namespace JumpNFight.Simulation
                 }
 
 
-                m_leftEmitter.Update(gameTime, new Vector3(m_moveable.X - 8, m_moveable.Y, 0), g_leftTrust);
-                m_rightEmitter.Update(gameTime, new Vector3(m_moveable.X + 8, m_moveable.Y, 0), g_rightTrust);
+                m_leftEmitter.Update(gameTime, new Vector3(m_moveable.X - 8, m_moveable.Y, 0), g_leftThrust);
+                m_rightEmitter.Update(gameTime, new Vector3(m_moveable.X + 8, m_moveable.Y, 0), g_rightThrust);
 
                 m_audio.PlayCue("FlyingBadGuy/Ambient");
             }

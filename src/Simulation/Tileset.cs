@@ -63,13 +63,13 @@ namespace JumpNFight.Simulation
         protected override List<KeyValuePair<int, int>> Read(ContentReader input, List<KeyValuePair<int, int>> existingInstance)
         {
             int count = input.ReadInt32();
-            var dictionary = new List<KeyValuePair<int, int>>(count);
+            var output = new List<KeyValuePair<int, int>>(count);
 
             for (int i = 0; i < count; i++)
             {
-                dictionary.Add(new KeyValuePair<int, int>(input.ReadInt32(), input.ReadInt32()));
+                output.Add(new KeyValuePair<int, int>(input.ReadInt32(), input.ReadInt32()));
             }
-            return dictionary;
+            return output;
         }
     }
 }

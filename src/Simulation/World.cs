@@ -362,17 +362,17 @@ namespace JumpNFight.Simulation
             // removed before they are updated.
             for (int i = m_npcActors.Count - 1; i >= 0; i--)
             {
-                var bd = m_npcActors[i];
-                if (!bd.IsActive)
+                var npc = m_npcActors[i];
+                if (!npc.IsActive)
                 {
                     m_npcActors.RemoveAt(i);
                     continue;
                 }
-                bd.Update(gameTime);
-                if (bd.IsAlive)
+                npc.Update(gameTime);
+                if (npc.IsAlive)
                 {
-                    Adjust(bd.Moveable, gameTime);
-                    Intersect(bd);
+                    Adjust(npc.Moveable, gameTime);
+                    Intersect(npc);
                 }
             }
 
@@ -457,13 +457,13 @@ namespace JumpNFight.Simulation
             return false;
         }
 
-        public void Intersect(NPCBase bd)
+        public void Intersect(NPCBase npc)
         {
             foreach (var p in m_players)
             {
                 if (p != null)
                 {
-                    if (p.IsAlive && bd.Moveable.Intersects(p.Moveable))
+                    if (p.IsAlive && npc.Moveable.Intersects(p.Moveable))
                     {
                         GameServices.EventDispatcher.PostEvent(p.ID, EntityBase.DieEvent, null);
                     }

@@ -12,12 +12,12 @@ namespace JumpNFight.Weapons
         /// Projectile IDs start at 5000 and are shared by all projectile types through this static
         /// counter.
         /// </summary>
-        private static int m_ID = 5000;
+        private static int g_nextID = 5000;
         protected static readonly Random Rnd = new Random();
 
         protected static int GetNextID()
         {
-            return m_ID++;
+            return g_nextID++;
         }
         public abstract Moveable Moveable { get; }
 

@@ -62,11 +62,11 @@ namespace JumpNFight.Weapons
 
         public void Fire(int ownerID, Vector3 position, Vector3 direction)
         {
-            var grenade = CreateWeapon(ownerID, position, direction);
+            var weapon = CreateWeapon(ownerID, position, direction);
 
             // Each projectile is registered with the event dispatcher so it can receive events.
-            GameServices.EventDispatcher.RegisterClient(grenade);
-            m_weapons.Add(grenade);
+            GameServices.EventDispatcher.RegisterClient(weapon);
+            m_weapons.Add(weapon);
 
             m_audio.PlayCue(Settings.Name + "/Fire");
         }
@@ -129,10 +129,10 @@ namespace JumpNFight.Weapons
             }
         }
 
-        protected virtual bool Intersect(BalisticWeaponBase grenade)
+        protected virtual bool Intersect(BalisticWeaponBase weapon)
         {
             // A projectile counts as touching an NPC within a 4-unit radius.
-            BoundingSphere sphere = new BoundingSphere(new Vector3(grenade.Moveable.X, grenade.Moveable.Y, 0f), 4f);
+            BoundingSphere sphere = new BoundingSphere(new Vector3(weapon.Moveable.X, weapon.Moveable.Y, 0f), 4f);
             foreach (var npc in World.NPCs)
             {
                 if (npc.IsAlive)

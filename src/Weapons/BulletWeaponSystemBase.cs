@@ -124,10 +124,10 @@ namespace JumpNFight.Weapons
 
         private bool ParticleUpdateHandler(GameTime gameTime, ParticleVertex oldParticle, ref ParticleVertex particle)
         {
-            Vector3 brassDirection = particle.Position - oldParticle.Position;
+            Vector3 step = particle.Position - oldParticle.Position;
             // If a particle did not move, this vector has zero length and Normalize yields NaN
             // components.
-            Vector3 normalizedBDirection = Vector3.Normalize(brassDirection);
+            Vector3 normalizedDirection = Vector3.Normalize(step);
 
             for (int i = 0; i < TrailCount; i++)
             {
@@ -137,14 +137,14 @@ namespace JumpNFight.Weapons
             }
             
 
-            float distance = brassDirection.Length();
+            float distance = step.Length();
             // The ray is as long as this frame's step, so fast bullets cannot skip thin tiles.
-            Intersection? intersection = m_world.Intersect(oldParticle.Position, normalizedBDirection, distance, Settings.Radius);
+            Intersection? intersection = m_world.Intersect(oldParticle.Position, normalizedDirection, distance, Settings.Radius);
 
             if (intersection != null)
             {
                     // The particle Tag holds the owner ID passed to AddParticle in Fire.
-                    return Hit(intersection.Value, (int)oldParticle.Tag, ref particle, oldParticle.Position, normalizedBDirection, distance);
+                    return Hit(intersection.Value, (int)oldParticle.Tag, ref particle, oldParticle.Position, normalizedDirection, distance);
             }
 
             return true;

@@ -74,15 +74,15 @@ namespace JumpNFight.Weapons
                 {
                     Vector2 delta = badGuy.Moveable.Position - origin2d;
                     // Squared distance, compared against 150² = 22500 to avoid a square root.
-                    float distance = delta.LengthSquared();
+                    float distanceSq = delta.LengthSquared();
 
-                    if (distance < 150.0f * 150.0f)
+                    if (distanceSq < 150.0f * 150.0f)
                     {
                         Vector2 velocity = Vector2.Zero;
 
                         // Normalizing a near-zero delta is undefined, so an NPC sitting on the
                         // blast gets a random push instead.
-                        if (distance < 1)
+                        if (distanceSq < 1)
                             velocity = 600.0f * RandomUnitVector();
                         else
                             velocity = 500.0f * Vector2.Normalize(delta);
