@@ -207,7 +207,7 @@ namespace JumpNFight
 
             // The world's shake offset moves the whole scaled image, so the shake size is in
             // screen pixels.
-            spriteBatch.Draw(m_renderTexture, new Rectangle((int)offsetX + (int)m_world.ShakeForce.X, (int)offsetY + (int)m_world.ShakeForce.Y, width, height), Color.White);
+            spriteBatch.Draw(m_renderTexture, new Rectangle(offsetX + (int)m_world.ShakeForce.X, offsetY + (int)m_world.ShakeForce.Y, width, height), Color.White);
             
             spriteBatch.End();
         }

@@ -50,7 +50,7 @@ namespace JumpNFight.Screens
         {
             // The origin is half the texture size, but the destination rectangle is double the
             // texture size.
-            Vector2 origin = new Vector2((float)(m_weaponTexture.Width / 2), (float)(m_weaponTexture.Height / 2));
+            Vector2 origin = new Vector2(m_weaponTexture.Width / 2, m_weaponTexture.Height / 2);
             foreach (BalisticWeaponBase wpn in m_weaponSystem.Entities)
             {
                 Vector2 pos = wpn.Moveable.Position;

@@ -127,7 +127,7 @@ namespace JumpNFight.Screens
                 m_isPaused = true;
                 PausePopup pause = new PausePopup();
                 pause.OnClose += delegate(object o, EventArgs e) { m_isPaused = false; };
-                pause.OnExitToMainMenu += delegate(object o, EventArgs e) { LoadingScreen.Load(ScreenManager, new EventHandler<EventArgs>(QuitToMainMenu), false); };
+                pause.OnExitToMainMenu += delegate(object o, EventArgs e) { LoadingScreen.Load(ScreenManager, QuitToMainMenu, false); };
                 ScreenManager.AddScreen(pause);
                 return;
             }
@@ -142,7 +142,7 @@ namespace JumpNFight.Screens
 
         private void QuitToMainMenu(object sender, EventArgs e)
         {
-            LoadingScreen.Load(ScreenManager, new EventHandler<EventArgs>(LoadMainMenuScreen), false);
+            LoadingScreen.Load(ScreenManager, LoadMainMenuScreen, false);
         }
 
         private void LoadMainMenuScreen(object sender, EventArgs e)
@@ -191,13 +191,12 @@ namespace JumpNFight.Screens
             }
             else
             {
-                LoadingScreen.Load(ScreenManager, new EventHandler<EventArgs>(QuitToMainMenu), false);
+                LoadingScreen.Load(ScreenManager, QuitToMainMenu, false);
             }
         }
 
         public override void Draw(GameTime gameTime)
         {
-            GraphicsDevice device = ScreenManager.Game.GraphicsDevice;
             m_worldRenderer.Draw(gameTime);
 
             // The camera is set again before every particle draw, so the particles use this

@@ -131,7 +131,7 @@ namespace JumpNFight.Screens
 
         SpriteBatch m_spriteBatch;
 
-        XDL.Framework.Timer m_timer = new Timer(TimeSpan.FromSeconds(1));
+        Timer m_timer = new Timer(TimeSpan.FromSeconds(1));
 
         public override Rectangle GetDrawArea()
         {

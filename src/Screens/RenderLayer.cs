@@ -31,7 +31,7 @@ namespace JumpNFight.Screens
         private Texture2D m_crateTexture;
 
         private World m_world;
-        private Timer m_fireTimer = new Timer(System.TimeSpan.FromSeconds(0.12));
+        private Timer m_fireTimer = new Timer(TimeSpan.FromSeconds(0.12));
         private ParticleSystem m_baseFire;
 
         private Dictionary<string, Texture2D> m_weaponImageByName = new Dictionary<string, Texture2D>();
@@ -132,7 +132,7 @@ namespace JumpNFight.Screens
                         float x = MathHelper.Lerp(tile.X * World.UnitToPixel, (tile.X + 1) * World.UnitToPixel, (float) g_rnd.NextDouble());
                         // For tile Y = 2 this gives y = 3 * 32 - 5 = 91, so the particles sit 5
                         // pixels above the bottom of the tile.
-                        m_baseFire.AddParticle(new Vector3(x, (tile.Y + 1) * World.UnitToPixel - 5, 0), new Vector3(0, 0, 0));
+                        m_baseFire.AddParticle(new Vector3(x, (tile.Y + 1) * World.UnitToPixel - 5, 0), Vector3.Zero);
                     }
                 }
                 // Resetting only after a signal keeps the emission periodic instead of every
@@ -312,7 +312,7 @@ namespace JumpNFight.Screens
                     // back to 0 through % 6.
                     spriteBatch.Draw(texture,
                         new Rectangle((int)position.X, (int)position.Y, 32, 32),
-                        new Rectangle(((frameIndex % 6)) * 16, 0, 16, 16),
+                        new Rectangle((frameIndex % 6) * 16, 0, 16, 16),
                         Color.White,
                         0.0f,
                         Vector2.Zero,

@@ -48,7 +48,7 @@ namespace JumpNFight.Simulation
             base.Update(gameTime);
         }
 
-        public override bool ProcessEvent(GameTime gameTime, int msgId, System.EventArgs e)
+        public override bool ProcessEvent(GameTime gameTime, int msgId, EventArgs e)
         {
             switch (msgId)
             {

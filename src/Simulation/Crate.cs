@@ -11,7 +11,7 @@ namespace JumpNFight.Simulation
         /// Setting the tile also moves the 32x32 pixel box used for hits. Tile (2,3) gives a box
         /// from (64,96) to (96,128).
         /// </summary>
-        public XDL.Framework.Vector2i Tile
+        public Vector2i Tile
         {
             get { return m_position; }
             set
@@ -30,7 +30,7 @@ namespace JumpNFight.Simulation
         /// <summary>
         /// Until Tile is set, the box is empty at the origin.
         /// </summary>
-        Microsoft.Xna.Framework.BoundingBox m_bbox = new Microsoft.Xna.Framework.BoundingBox();
-        XDL.Framework.Vector2i m_position = XDL.Framework.Vector2i.Zero;
+        BoundingBox m_bbox = new BoundingBox();
+        Vector2i m_position = Vector2i.Zero;
     }
 }

@@ -79,7 +79,7 @@ namespace JumpNFight.Simulation
             }
         }
 
-        public virtual bool ProcessEvent(GameTime gameTime, int msgId, System.EventArgs e)
+        public virtual bool ProcessEvent(GameTime gameTime, int msgId, EventArgs e)
         {
             switch (msgId)
             {

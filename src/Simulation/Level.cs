@@ -20,7 +20,7 @@ namespace JumpNFight.Simulation
             public int Cost;
         }
 
-        System.Random m_rnd = new Random();
+        Random m_rnd = new Random();
 
         Vector2i[] m_spawnPos = new Vector2i[2];
         TileMap m_map;
@@ -156,9 +156,7 @@ namespace JumpNFight.Simulation
 
             m_lastSpawnPos = r;
 
-            var pos = m_crateSpawnTiles[m_lastSpawnPos];
-
-            return pos;
+            return m_crateSpawnTiles[m_lastSpawnPos];
         }
 
         public int Width

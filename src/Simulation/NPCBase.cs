@@ -19,7 +19,7 @@ namespace JumpNFight.Simulation
             m_sliceable = new Sliceable(this);
         }
 
-        public override bool ProcessEvent(GameTime gameTime, int msgId, System.EventArgs e)
+        public override bool ProcessEvent(GameTime gameTime, int msgId, EventArgs e)
         {
             switch (msgId)
             {

@@ -139,7 +139,6 @@ namespace JumpNFight.Simulation
                     m_lastFireTime = TimeSpan.Zero;
                     break;
                 case FlameThrowerWeaponSystem.FryEvent:
-                    FlameWeaponHitEventArgs hitArgs = (FlameWeaponHitEventArgs)e;
                     // Flame hit throws the player upward with a small random sideways push.
                     this.Moveable.Push(new Vector2(Rnd.Next(-10, 10), -200));
                     break;
@@ -149,7 +148,7 @@ namespace JumpNFight.Simulation
             return true;
         }
 
-        protected override void Kill(GameTime gameTime, Microsoft.Xna.Framework.Vector2 velocity)
+        protected override void Kill(GameTime gameTime, Vector2 velocity)
         {
             base.Kill(gameTime, velocity);
             // Death launches the body upward at 400 to 450 with a sideways jitter of -32 to 31.

@@ -10,9 +10,9 @@ namespace JumpNFight.Simulation
     /// </summary>
     public class TilesetReader : ContentTypeReader<Tileset>
     {
-        protected override Simulation.Tileset Read(ContentReader input, Simulation.Tileset existingInstance)
+        protected override Tileset Read(ContentReader input, Tileset existingInstance)
         {
-            return new Simulation.Tileset(input);
+            return new Tileset(input);
         }
     }
 }

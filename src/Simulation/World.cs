@@ -102,7 +102,7 @@ namespace JumpNFight.Simulation
 
             this.Map = map;
             this.Level = new Level(map);
-            m_pathFinder = new PathFinder(Level as IMap);
+            m_pathFinder = new PathFinder(Level);
             m_crate.Tile = Level.GetCrateSpawn();
             m_width = Level.Width;
             m_height = Level.Height;

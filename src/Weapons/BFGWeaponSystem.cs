@@ -52,7 +52,7 @@ namespace JumpNFight.Weapons
         }
         
 
-        protected override bool Hit(Simulation.Intersection intersection, int tag, ref ParticleVertex particle, Vector3 position, Vector3 normalizedDirection, float distance)
+        protected override bool Hit(Intersection intersection, int tag, ref ParticleVertex particle, Vector3 position, Vector3 normalizedDirection, float distance)
         {
             // Base hit effects and events still fire, but returning true keeps the bullet alive,
             // so it can hit again on later frames.

@@ -73,7 +73,7 @@ namespace JumpNFight.Weapons
         /// </summary>
         public int ID { get { return Moveable.OwnerID; } }
 
-        public virtual bool ProcessEvent(GameTime gameTime, int msgId, System.EventArgs e)
+        public virtual bool ProcessEvent(GameTime gameTime, int msgId, EventArgs e)
         {
             switch (msgId)
             {

@@ -96,7 +96,7 @@ namespace JumpNFight.Weapons
                 // m_shellPS stays null otherwise.
                 m_shellPS = GameServices.GetService<ParticleSystem>("Particles/" + Settings.Name + "Shell");
             }
-            m_world = XDL.Framework.GameServices.GetService<World>();
+            m_world = GameServices.GetService<World>();
         }
 
         public WeaponSettings Settings
@@ -133,7 +133,7 @@ namespace JumpNFight.Weapons
             {
                 // Trail points run from the old position toward the new one, excluding the new
                 // one, e.g. 3 trails at 0, 1/3 and 2/3.
-                TrailParticleSystem.AddParticle(Vector3.Lerp(oldParticle.Position, particle.Position, (float)i / (float)TrailCount), Vector3.Zero);
+                TrailParticleSystem.AddParticle(Vector3.Lerp(oldParticle.Position, particle.Position, (float)i / TrailCount), Vector3.Zero);
             }
             
 

@@ -9,7 +9,7 @@ namespace JumpNFight.Weapons
     {
         public const int HitEvent = 8001;
 
-        public DiscGunWeaponSystem(Microsoft.Xna.Framework.Game game)
+        public DiscGunWeaponSystem(Game game)
             : base(game)
         {
         }

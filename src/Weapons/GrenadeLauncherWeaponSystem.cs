@@ -9,7 +9,7 @@ namespace JumpNFight.Weapons
     class GrenadeLauncherWeaponSystem : BalisticWeaponSystemBase
     {
         private ParticleSystem m_blastPS;
-        public GrenadeLauncherWeaponSystem(Microsoft.Xna.Framework.Game game)
+        public GrenadeLauncherWeaponSystem(Game game)
             : base(game)
         {
         }
@@ -57,13 +57,11 @@ namespace JumpNFight.Weapons
         {
             m_blastPS.AddParticle(new Vector3(position.X, position.Y, 0), Vector3.Zero);
             Audio.PlayCue(Settings.Name + "/Blast");
-            Vector2 pos = new Vector2(position.X, position.Y);
-
             foreach (BadGuy b in World.NPCs)
             {
                 if (b.IsAlive)
                 {
-                    Vector2 d = b.Moveable.Position - pos;
+                    Vector2 d = b.Moveable.Position - position;
                     float distSq = d.LengthSquared();
                     // 22500 is 150 squared, so the blast reaches every living enemy within 150
                     // units. Squared lengths are compared to avoid a square root.

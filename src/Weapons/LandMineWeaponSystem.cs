@@ -66,13 +66,11 @@ namespace JumpNFight.Weapons
             m_blastPS.AddParticle(new Vector3(position.X, position.Y, 0), Vector3.Zero);
             Audio.PlayCue(Settings.Name + "/Blast");
 
-            var origin2d = new Vector2(position.X, position.Y);
-
             foreach (BadGuy badGuy in World.NPCs)
             {
                 if (badGuy.IsAlive)
                 {
-                    Vector2 delta = badGuy.Moveable.Position - origin2d;
+                    Vector2 delta = badGuy.Moveable.Position - position;
                     // Squared distance, compared against 150² = 22500 to avoid a square root.
                     float distanceSq = delta.LengthSquared();
 

@@ -11,7 +11,7 @@ namespace JumpNFight.Weapons
     /// Melee weapon: hits are checked once at the moment of firing, so there are no projectiles to
     /// update or clear.
     /// </summary>
-    class LightSaberWeaponSystem : XDL.Framework.Weapons.IWeapon , IWeaponSystem
+    class LightSaberWeaponSystem : IWeapon, IWeaponSystem
     {
         public const int FryEvent = 10001;
         WeaponSettings m_settings;
@@ -28,7 +28,7 @@ namespace JumpNFight.Weapons
         {
             m_settings = GameServices.LoadContent<WeaponSettings>("Weapons/LightSaber");
             m_audio = GameServices.GetService<AudioManager>();
-            m_world = XDL.Framework.GameServices.GetService<World>();
+            m_world = GameServices.GetService<World>();
         }
 
         public void Update(GameTime gameTime)

@@ -22,7 +22,7 @@ namespace JumpNFight.Weapons
             get { return m_settings; }
         }
 
-        public TheMaskWeaponSystem(Microsoft.Xna.Framework.Game game)
+        public TheMaskWeaponSystem(Game game)
         {
         }
 

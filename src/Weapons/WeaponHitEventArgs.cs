@@ -14,7 +14,7 @@ namespace JumpNFight.Weapons
         /// </summary>
         public bool IsFireDamage
         {
-            get { return Weapon.DamageType == XDL.Framework.Weapons.DamageType.Fire; }
+            get { return Weapon.DamageType == DamageType.Fire; }
         }
         public Vector2 Velocity { get; set; }
 
