@@ -169,8 +169,7 @@ namespace JumpNFight.Screens
                     m_world.Jump(index);
                 }
 
-                // For single-shot weapons the fire button presumably has to be pressed again for
-                // each shot.
+                // For single-shot weapons the fire button has to be pressed again for each shot.
                 if (input.IsFirePressed(index, m_world.IsSingleShot(index)))
                 {
                     m_world.Fire(gameTime, index);

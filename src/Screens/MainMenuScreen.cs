@@ -171,8 +171,8 @@ namespace JumpNFight.Screens
             m_spriteBatch.Draw(m_backgroundTexture, Vector2.Zero, Color.White);
 
             m_spriteBatch.End();
-            // The camera is set again each frame, presumably because other screens share this
-            // particle collection.
+            // The camera is set again each frame, because the gameplay screen sets its own on the
+            // same particle collection.
             m_particleManager.SetCamera(m_viewTransform, m_projectionTransform);
             m_particleManager.Draw(gameTime);
             

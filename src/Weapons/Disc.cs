@@ -16,8 +16,8 @@ namespace JumpNFight.Weapons
             : base(world, playerId, position, velocity)
         {
             Lifetime = Configuration.DiscLifetime;
-            // With elasticity 1 the disc bounces back at full speed, and with mass 0 it is
-            // presumably unaffected by gravity.
+            // With elasticity 1 the disc bounces back at full speed, and with mass 0 gravity
+            // does not pull it.
             m_moveable = new ElasticMoveable(GetNextID()) { Elasticity = 1.0f };
             m_moveable.Width = 16;
             m_moveable.Height = 2;
