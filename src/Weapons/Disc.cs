@@ -26,10 +26,8 @@ namespace JumpNFight.Weapons
             m_moveable.Velocity = velocity;
             m_moveable.Mass = 0;
             m_moveable.MaxSpeed = 700;
-            // Floor keeps negative positions on the right tile. For example, x = -5 gives tile -1,
-            // not 0.
-            m_moveable.TileX = (int)Math.Floor(Moveable.X / World.UnitToPixel);
-            m_moveable.TileY = (int)Math.Floor(Moveable.Y / World.UnitToPixel);
+            m_moveable.TileX = World.WorldToMapUnit(Moveable.X);
+            m_moveable.TileY = World.WorldToMapUnit(Moveable.Y);
         }
 
         public override bool ProcessEvent(GameTime gameTime, int msgId, EventArgs e)

@@ -24,10 +24,8 @@ namespace JumpNFight.Weapons
             m_moveable.Velocity = velocity;
             m_moveable.Mass = 80;
             m_moveable.MaxSpeed = 450;
-            // The starting tile uses 32-unit tiles. Floor keeps negative coordinates in the
-            // correct tile.
-            m_moveable.TileX = (int)System.Math.Floor(Moveable.Position.X / World.UnitToPixel);
-            m_moveable.TileY = (int)System.Math.Floor(Moveable.Position.Y / World.UnitToPixel);
+            m_moveable.TileX = World.WorldToMapUnit(Moveable.Position.X);
+            m_moveable.TileY = World.WorldToMapUnit(Moveable.Position.Y);
         }
     }
 }

@@ -42,10 +42,8 @@ namespace JumpNFight.Weapons
             m_moveable.Mass = 80;
             m_moveable.MaxSpeed = 450;
 
-            // Tile coordinates assume 32-pixel tiles; Floor keeps negative positions on the
-            // correct tile, e.g. -5 -> -1.
-            m_moveable.TileX = (int)Math.Floor(Moveable.Position.X / World.UnitToPixel);
-            m_moveable.TileY = (int)Math.Floor(Moveable.Position.Y / World.UnitToPixel);
+            m_moveable.TileX = World.WorldToMapUnit(Moveable.Position.X);
+            m_moveable.TileY = World.WorldToMapUnit(Moveable.Position.Y);
         }
 
         public override void Update(GameTime gameTime)
